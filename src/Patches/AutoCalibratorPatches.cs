@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using HarmonyLib;
 using YARG.Gameplay;
-using YARG.Helpers;
 using YargSyncChart.UI;
 
 namespace YargSyncChart.Patches
