@@ -327,9 +327,7 @@ namespace YARG.Menu.DifficultySelect
         public void CreateModifierMenu()
         {
             Clear();
-            var item = Instantiate(_modifierItemPrefab, _container);
-            item.Initialize(Localize.ToLocalizedName(Modifier.NoFail), Profile?.Modifiers.Contains(Modifier.NoFail) == true, _ => { });
-            _navGroup.AddNavigatable(item);
+            Add<ModifierItem>("NoFail").Initialize(Localize.ToLocalizedName(Modifier.NoFail), Profile?.Modifiers.Contains(Modifier.NoFail) == true, _ => { });
             Add<NavigatableBehaviour>("Back");
         }
 
