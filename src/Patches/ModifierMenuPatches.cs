@@ -57,8 +57,8 @@ namespace YargSyncChart.Patches
                 }
 
                 // With no profile there is no id to store the setting under, so nothing is added.
-                var profileTuple = GetCurrentPlayer(__instance)?.Profile;
-                if (profileTuple is null)
+                var profile = GetCurrentPlayer(__instance)?.Profile;
+                if (profile is null)
                 {
                     return;
                 }
@@ -81,7 +81,7 @@ namespace YargSyncChart.Patches
                 }
 
                 var item = UnityEngine.Object.Instantiate(prefab, container);
-                var profileId = profileTuple.Id;
+                var profileId = profile.Id;
                 // The setting is stored per profile id, so the toggle shows and changes only this
                 // player's profile.
                 bool initial = state.IsEnabledForProfile(profileId);
@@ -128,8 +128,8 @@ namespace YargSyncChart.Patches
                     return;
                 }
 
-                var profileTuple = GetCurrentPlayer(__instance)?.Profile;
-                if (profileTuple is null || !state.IsEnabledForProfile(profileTuple.Id))
+                var profile = GetCurrentPlayer(__instance)?.Profile;
+                if (profile is null || !state.IsEnabledForProfile(profile.Id))
                 {
                     return;
                 }
