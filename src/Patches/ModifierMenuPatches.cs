@@ -27,7 +27,7 @@ namespace YargSyncChart.Patches
         /// Returns null when the index field is missing, there are no players, or the index is out
         /// of range.
         /// </summary>
-        static YARG.Player.YargPlayer? GetCurrentPlayer(DifficultySelectMenu menu)
+        static YargPlayer? GetCurrentPlayer(DifficultySelectMenu menu)
         {
             if (PlayerIndexField == null)
             {
@@ -35,7 +35,7 @@ namespace YargSyncChart.Patches
             }
 
             int playerIndex = (int) PlayerIndexField.GetValue(menu);
-            var players = YARG.Player.PlayerContainer.Players;
+            var players = PlayerContainer.Players;
             if (players == null || playerIndex < 0 || playerIndex >= players.Count)
             {
                 return null;
